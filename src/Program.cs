@@ -1,3 +1,4 @@
+using System;
 using System.Net.Sockets;
 using System.Windows.Forms;
 
@@ -15,5 +16,17 @@ namespace ObvoLin
         Mimosa,
         Datacom,
         UFiber
+    }
+
+    static class Program
+    {
+        /// <summary>ObvoLin [IP[:porta]] [Community] [v1|v2c] [--tab N]</summary>
+        [STAThread]
+        static void Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new MainForm(args));
+        }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Net;
 using System.Text;
 
 namespace ObvoLin
@@ -66,7 +65,10 @@ namespace ObvoLin
             return r;
         }
 
-        static string H(string s) { return WebUtility.HtmlEncode(s ?? ""); }
+        static string H(string s)
+        {
+            return (s ?? "").Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+        }
 
         /// <summary>A self-contained HTML page: the device, then one table per MIB module.</summary>
         public static string ToHtml(OidReport r, DeviceInfo dev, string target, byte[] logoPng)

@@ -3,10 +3,10 @@
 #   1161  snmpsim: one device per data file in stubs/snmpsim, chosen by community
 #         (huawei, mikrotik, airos6, airos8, mimosa, datacom, ufiber)
 #   1162  snmpd: this Linux host, community "public" (Generic profile)
-# Logs go to $TMPDIR (or /tmp). Run again to restart them.
+# Logs go to /tmp/obvolin-stubs. Run again to restart them.
 set -e
 here="$(cd "$(dirname "$0")" && pwd)"
-tmp="${TMPDIR:-/tmp}/obvolin-stubs"
+tmp=/tmp/obvolin-stubs
 mkdir -p "$tmp/cache"
 pkill -f "snmpsimd.*127.0.0.1:1161" 2>/dev/null || true
 pkill -f "snmpd.*$here/snmpd.conf" 2>/dev/null || true

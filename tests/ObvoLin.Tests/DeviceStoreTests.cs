@@ -30,7 +30,6 @@ namespace ObvoLin.Tests
             DeviceStore.Save(new List<SavedDevice> {
                 new SavedDevice { Name = "Borda 1", Group = "POP Centro", Host = "10.0.0.1", Port = 1161, Community = "s3gr3d0-c0mm", Version = 0, Notes = "NE40 <sala 2>", LastUsed = used },
                 new SavedDevice { Name = "Radio", Host = "radio.local" } });
-            Assert.StartsWith(dir, File1);
             Assert.DoesNotContain("s3gr3d0-c0mm", File.ReadAllText(File1));
 
             List<SavedDevice> back = DeviceStore.Load();

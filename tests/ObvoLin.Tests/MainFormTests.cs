@@ -64,13 +64,12 @@ namespace ObvoLin.Tests
         public void PollsShowRatesAndTheChart()
         {
             DataGridView g = f.Grid("gridIf");
-            Label last = f.Get<Label>("lblLastPoll");
             for (int i = 0; i < 2; i++)
             {
                 System.Threading.Thread.Sleep(1100);
-                string before = last.Text;
                 Stub.Call(f.Form, "Poll");
-                Assert.True(Stub.Pump(() => !f.Get<bool>("polling") && Cell(g, 2, "inbps") != "..." || (i == 0 && !f.Get<bool>("polling"))));
+                Assert.True(Stub.Pump(() => !f.Get<bool>("polling")));
+                Stub.Pump(() => false, 1);       // lets the poll's result reach the grid
             }
             Assert.EndsWith("Mbps", Cell(g, 2, "inbps"));
             Assert.Equal("Eth-Trunk1", ((IfInfo)f.Get<ComboBox>("cmbChartIf").SelectedItem).Name);

@@ -37,7 +37,7 @@ namespace ObvoLin.Tests
             Assert.Contains("net.if.in[ifInOctets.{#SNMPINDEX}]", y);
             Assert.DoesNotContain("ifHCInOctets", y);
             Assert.Contains("ucd.mem.util", y);
-            Assert.Contains("'{#IFALIAS}'", y);
+            Assert.Contains("macro: '{#IFALIAS}'", y);
             Assert.Contains("nt.oid[1.3.6.1.2.1.2.2.1.10.3]", y);
             Assert.DoesNotContain("system.uptime", y);
             Assert.DoesNotContain("net.if.status[", y);

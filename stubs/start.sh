@@ -9,7 +9,7 @@ here="$(cd "$(dirname "$0")" && pwd)"
 tmp=/tmp/obvolin-stubs
 mkdir -p "$tmp/cache"
 pkill -f "snmpsimd.*127.0.0.1:1161" 2>/dev/null || true
-pkill -f "snmpd.*$here/snmpd.conf" 2>/dev/null || true
+pkill -f "snmpd -f -C -c .*/snmpd.conf" 2>/dev/null || true
 sleep 0.5
 # snmpsim refuses to run as root: as root it drops to nobody, which needs a writable cache and readable data.
 extra=()

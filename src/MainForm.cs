@@ -286,7 +286,8 @@ namespace ObvoLin
                 if (e.KeyCode == Keys.Return) { e.SuppressKeyPress = true; ConnectSelectedDevice(); }
                 else if (e.KeyCode == Keys.Down && gridDevices != null) gridDevices.Focus();
             };
-            // The form's default button would take Enter before KeyDown sees it, so it is off while the search box has focus.
+            // The form's default button would take Enter before KeyDown sees it, so it is off while
+            // the search box has focus.
             txtDevSearch.Enter += (s, e) => AcceptButton = null;
             txtDevSearch.Leave += (s, e) => AcceptButton = btnConnect;
             searchBar.Controls.Add(txtDevSearch);

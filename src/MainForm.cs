@@ -683,12 +683,37 @@ namespace ObvoLin
             // flicker when polls rewrite cells.
             typeof(DataGridView).GetProperty("DoubleBuffered", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g, true, null);
             Theme.StyleGrid(g);
+            // A header click sorts the rows by the cell values, ascending then descending. Mono's
+            // automatic sort parses the formatted text of numeric cells and throws, so the columns
+            // sort programmatically here.
+            g.ColumnHeaderMouseClick += (s, e) =>
+            {
+                if (e.Button != MouseButtons.Left) return;
+                DataGridViewColumnHeaderCell h = g.Columns[e.ColumnIndex].HeaderCell;
+                SortOrder order = h.SortGlyphDirection == SortOrder.Ascending ? SortOrder.Descending : SortOrder.Ascending;
+                foreach (DataGridViewColumn c in g.Columns) c.HeaderCell.SortGlyphDirection = SortOrder.None;
+                h.SortGlyphDirection = order;
+                SortRows(g);
+            };
             return g;
+        }
+
+        // Sorts the rows by the values of the column that shows the sort glyph, nulls first. The
+        // grids that polls refill call it again, so the user's order survives the refill.
+        private static void SortRows(DataGridView g)
+        {
+            foreach (DataGridViewColumn c in g.Columns)
+            {
+                if (c.HeaderCell.SortGlyphDirection == SortOrder.None) continue;
+                int sign = c.HeaderCell.SortGlyphDirection == SortOrder.Ascending ? 1 : -1;
+                g.Sort(Comparer<DataGridViewRow>.Create((a, b) =>
+                    sign * System.Collections.Comparer.Default.Compare(a.Cells[c.Index].Value, b.Cells[c.Index].Value)));
+            }
         }
 
         private static DataGridViewColumn AddCol(DataGridView g, string name, string header, int width, bool right)
         {
-            var c = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, Width = Theme.S(width), SortMode = DataGridViewColumnSortMode.Automatic };
+            var c = new DataGridViewTextBoxColumn { Name = name, HeaderText = header, Width = Theme.S(width), SortMode = DataGridViewColumnSortMode.Programmatic };
             if (right)
             {
                 c.DefaultCellStyle.Alignment = DataGridViewContentAlignment.MiddleRight;
@@ -835,7 +860,7 @@ namespace ObvoLin
             cmbOptUnit = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Width = Theme.S(250), FlatStyle = FlatStyle.Flat, Margin = new Padding(Theme.S(4), Theme.S(4), Theme.S(8), 0) };
             cmbOptUnit.Items.AddRange(new object[] { "Automático", "Valor bruto em µW (switches S)", "Valor bruto em 0,01 dBm" });
             cmbOptUnit.SelectedIndex = 0;
-            cmbOptUnit.SelectedIndexChanged += (s, e) => FillOptics();
+            cmbOptUnit.SelectedIndexChanged += (s, e) => { FillOptics(); UpdateZabbixPreview(); };
             chkOptAll = Chk("Mostrar entidades sem leitura", (s, e) => FillOptics());
 
             return Page(gridOpt, null,
@@ -1089,6 +1114,7 @@ namespace ObvoLin
                 shown++;
             }
             gridOnus.Rows.AddRange(rows.ToArray());
+            SortRows(gridOnus);
             // The offline count covers every ONU, not only the filtered rows shown.
             int off = all.FindAll(o => !o.Online).Count;
             lblOnus.Text = shown + " de " + all.Count + " ONUs   ·   " + off + " offline   ·   " + bad +
@@ -1132,6 +1158,7 @@ namespace ObvoLin
                 online = device.Onus.FindAll(o => o.Online).Count;
                 offline = total - online;
             }
+            SortRows(gridPon);
             FillOnus();
             double pct = total > 0 ? online * 100.0 / total : 0;
             cardPonTotal.Set(total.ToString("#,0"), "cadastradas", Theme.Cyan400);
@@ -1237,6 +1264,7 @@ namespace ObvoLin
                     st.TxAirtime >= 0 ? (st.TxAirtime / 10.0).ToString("0.0") + "% / " + (st.RxAirtime / 10.0).ToString("0.0") + "%" : "-",
                     st.Distance, st.LastIp == "0.0.0.0" ? "-" : st.LastIp, st.Mac,
                     Fmt.Uptime(st.ConnTicks), Fmt.Bytes(st.TxBytes) + " / " + Fmt.Bytes(st.RxBytes));
+            SortRows(gridStations);
         }
 
         // ---------------- Aba IPs
@@ -1285,7 +1313,7 @@ namespace ObvoLin
             // column is made read-only below.
             gridWalk.ReadOnly = false;
             gridWalk.EditMode = DataGridViewEditMode.EditOnEnter;
-            var sel = new DataGridViewCheckBoxColumn { Name = "sel", HeaderText = "Template", Width = Theme.S(76), SortMode = DataGridViewColumnSortMode.Automatic };
+            var sel = new DataGridViewCheckBoxColumn { Name = "sel", HeaderText = "Template", Width = Theme.S(76), SortMode = DataGridViewColumnSortMode.Programmatic };
             gridWalk.Columns.Add(sel);
             AddCol(gridWalk, "oid", "OID", 330, false);
             AddCol(gridWalk, "obj", "Objeto", 220, false).DefaultCellStyle.Font = Theme.Bold;
@@ -1660,6 +1688,10 @@ namespace ObvoLin
                         // Failures from a superseded connect are silent; only the latest attempt
                         // may show an error dialog.
                         if (mySession != session) return;
+                        // The device still shown keeps its monitor; the button text tells whether
+                        // it was running or paused before the attempt.
+                        btnMonitor.Enabled = client != null;
+                        if (client != null && btnMonitor.Text == "Pausar") pollTimer.Start();
                         SetStatus("Falha ao conectar: " + ex.Message);
                         MessageBox.Show(this, ex.Message, "Falha ao conectar", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     }));

@@ -89,6 +89,88 @@ namespace ObvoLin.Tests
             f.Get<CheckBox>("chkZBgp").Checked = false;
             Assert.DoesNotContain("bgp.peer.discovery", f.Get<TextBox>("txtZbxPreview").Text);
             f.Get<CheckBox>("chkZBgp").Checked = true;
+            // The optics unit changes the preview at once, as it changes the saved file.
+            f.Get<ComboBox>("cmbOptUnit").SelectedIndex = 1;
+            Assert.Contains("Math.LN10", f.Get<TextBox>("txtZbxPreview").Text);
+            f.Get<ComboBox>("cmbOptUnit").SelectedIndex = 0;
+            Assert.DoesNotContain("Math.LN10", f.Get<TextBox>("txtZbxPreview").Text);
+        }
+
+        [Fact]
+        public void HeaderClickSortsByValueAndPollsKeepTheirRows()
+        {
+            DataGridView g = f.Grid("gridIf");
+            Action<string> click = col => Stub.Call(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(
+                g.Columns[col].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            Func<string, object[]> values = col => g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[col].Value).ToArray();
+            click("intot");
+            Assert.Equal(values("intot").OrderBy(v => (double)v), values("intot"));
+            click("intot");
+            Assert.Equal(values("intot").OrderByDescending(v => (double)v), values("intot"));
+            Assert.Equal(SortOrder.Descending, g.Columns["intot"].HeaderCell.SortGlyphDirection);
+            click("name");
+            Assert.Equal(values("name").OrderBy(v => (string)v, StringComparer.CurrentCulture), values("name"));
+            Assert.Equal(SortOrder.None, g.Columns["intot"].HeaderCell.SortGlyphDirection);
+
+            // A poll writes each interface to its own row of the sorted grid.
+            Stub.Call(f.Form, "Poll");
+            Assert.True(Stub.Pump(() => !f.Get<bool>("polling")));
+            Stub.Pump(() => false, 1);
+            Assert.All(g.Rows.Cast<DataGridViewRow>(), r => Assert.Equal((double)((IfInfo)r.Tag).InOctets, r.Cells["intot"].Value));
+            click("idx");       // back to the device's order for the other tests
+        }
+
+        [Fact]
+        public void PollsKeepTheOrderOfARefilledGrid()
+        {
+            using (var form = new MainForm(new[] { "127.0.0.1:1161", "ufiber", "--tab", "5" }))
+            {
+                form.Show();
+                DataGridView g = Stub.Field<DataGridView>(form, "gridOnus");
+                Assert.True(Stub.Pump(() => g.Rows.Count == 5));
+                Stub.Call(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(
+                    g.Columns["sinal"].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+                Stub.Call(form, "Poll");
+                Assert.True(Stub.Pump(() => !Stub.Field<bool>(form, "polling")));
+                Stub.Pump(() => false, 1);
+                Assert.Equal(new[] { "-28.74 dBm", "-21.50 dBm", "-19.10 dBm", "-17.20 dBm", "-" },
+                    g.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells["sinal"].FormattedValue)));
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void FailedConnectKeepsMonitoringTheDeviceShown()
+        {
+            TextBox host = f.Get<TextBox>("txtHost");
+            Label lastPoll = f.Get<Label>("lblLastPoll");
+            var timer = f.Get<Timer>("pollTimer");
+            // Closes the "Falha ao conectar" message box.
+            var closer = new Timer { Interval = 200 };
+            closer.Tick += (s, e) => { foreach (Form x in Application.OpenForms.Cast<Form>().ToArray()) if (x != f.Form) x.Close(); };
+            closer.Start();
+            Action failedConnect = () =>
+            {
+                host.Text = "127.0.0.1:1199";
+                Stub.Call(f.Form, "Connect");
+                Assert.True(Stub.Pump(() => f.Get<Button>("btnConnect").Enabled));
+                Assert.StartsWith("Falha ao conectar", f.Get<Label>("lblStatus").Text);
+                Assert.True(f.Get<Button>("btnMonitor").Enabled);
+            };
+            try
+            {
+                Stub.Call(f.Form, "ToggleMonitor");
+                failedConnect();
+                Assert.False(timer.Enabled);
+                Assert.Equal("Retomar", f.Get<Button>("btnMonitor").Text);
+                Stub.Call(f.Form, "ToggleMonitor");
+                failedConnect();
+                Assert.True(timer.Enabled);
+                string before = lastPoll.Text;
+                Assert.True(Stub.Pump(() => lastPoll.Text != before));
+                Assert.Equal(1161, f.Get<SnmpClient>("client").Endpoint.Port);
+            }
+            finally { closer.Dispose(); host.Text = "127.0.0.1:1161"; f.Get<NumericUpDown>("numPort").Value = 1161; }
         }
 
         [Fact]

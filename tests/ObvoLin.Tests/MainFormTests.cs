@@ -67,9 +67,7 @@ namespace ObvoLin.Tests
             for (int i = 0; i < 2; i++)
             {
                 System.Threading.Thread.Sleep(1100);
-                Stub.Call(f.Form, "Poll");
-                Assert.True(Stub.Pump(() => !f.Get<bool>("polling")));
-                Stub.Pump(() => false, 1);       // lets the poll's result reach the grid
+                Stub.Poll(f.Form);
             }
             Assert.EndsWith("Mbps", Cell(g, 2, "inbps"));
             Assert.Equal("Eth-Trunk1", ((IfInfo)f.Get<ComboBox>("cmbChartIf").SelectedItem).Name);
@@ -100,8 +98,7 @@ namespace ObvoLin.Tests
         public void HeaderClickSortsByValueAndPollsKeepTheirRows()
         {
             DataGridView g = f.Grid("gridIf");
-            Action<string> click = col => Stub.Call(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(
-                g.Columns[col].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            Action<string> click = col => Stub.HeaderClick(g, col);
             Func<string, object[]> values = col => g.Rows.Cast<DataGridViewRow>().Select(r => r.Cells[col].Value).ToArray();
             click("intot");
             Assert.Equal(values("intot").OrderBy(v => (double)v), values("intot"));
@@ -113,9 +110,7 @@ namespace ObvoLin.Tests
             Assert.Equal(SortOrder.None, g.Columns["intot"].HeaderCell.SortGlyphDirection);
 
             // A poll writes each interface to its own row of the sorted grid.
-            Stub.Call(f.Form, "Poll");
-            Assert.True(Stub.Pump(() => !f.Get<bool>("polling")));
-            Stub.Pump(() => false, 1);
+            Stub.Poll(f.Form);
             Assert.All(g.Rows.Cast<DataGridViewRow>(), r => Assert.Equal((double)((IfInfo)r.Tag).InOctets, r.Cells["intot"].Value));
             click("idx");       // back to the device's order for the other tests
         }
@@ -128,11 +123,8 @@ namespace ObvoLin.Tests
                 form.Show();
                 DataGridView g = Stub.Field<DataGridView>(form, "gridOnus");
                 Assert.True(Stub.Pump(() => g.Rows.Count == 5));
-                Stub.Call(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(
-                    g.Columns["sinal"].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
-                Stub.Call(form, "Poll");
-                Assert.True(Stub.Pump(() => !Stub.Field<bool>(form, "polling")));
-                Stub.Pump(() => false, 1);
+                Stub.HeaderClick(g, "sinal");
+                Stub.Poll(form);
                 Assert.Equal(new[] { "-28.74 dBm", "-21.50 dBm", "-19.10 dBm", "-17.20 dBm", "-" },
                     g.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells["sinal"].FormattedValue)));
                 form.Close();

@@ -36,6 +36,21 @@ namespace ObvoLin.Tests
             return t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static).Invoke(o is Type ? null : o, args);
         }
 
+        /// <summary>Runs one poll of the form and lets its result reach the grids.</summary>
+        public static void Poll(MainForm form)
+        {
+            Call(form, "Poll");
+            Assert.True(Pump(() => !Field<bool>(form, "polling")));
+            Pump(() => false, 1);
+        }
+
+        /// <summary>A left click on the header of the grid's column.</summary>
+        public static void HeaderClick(DataGridView g, string col)
+        {
+            Call(g, "OnColumnHeaderMouseClick", new DataGridViewCellMouseEventArgs(
+                g.Columns[col].Index, -1, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+        }
+
         /// <summary>Runs the form's message loop until done holds or the time is up.</summary>
         public static bool Pump(Func<bool> done, int seconds = 30)
         {

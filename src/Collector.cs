@@ -610,7 +610,7 @@ namespace ObvoLin
                     snap.Sensors.Add(new SensorInfo { Name = "Carga média " + window[i], Kind = "load", Value = load[i].ToULong() / 100.0 });
             }
             else if (dev.Vendor == Vendor.UFiber) LoadUFiberSensors(c, snap);
-            else snap.Sensors = dev.Vendor == Vendor.MikroTik ? LoadMikroTikSensors(c) : LoadEntitySensors(c, dev.EntityNames);
+            else snap.Sensors.AddRange(dev.Vendor == Vendor.MikroTik ? LoadMikroTikSensors(c) : LoadEntitySensors(c, dev.EntityNames));
 
             foreach (SensorInfo s in snap.Sensors)                       // device-wide temperature
                 if (s.Kind == "temperature") g.Temperature = Math.Max(g.Temperature, (long)Math.Round(s.Value));

@@ -10,12 +10,13 @@ namespace ObvoLin
             {
                 return (v / 1e9).ToString("0.00") + " Gbps";
             }
-            if (v >= 999995d)
+            // Kbps has one decimal, so 999,950 would show "1000.0 Kbps".
+            if (v >= 999950d)
             {
                 return (v / 1e6).ToString("0.00") + " Mbps";
             }
-            // One decimal here, so the cutoff is 999.95 rather than 999.995.
-            if (v >= 999.95d)
+            // bps has no decimals, so 999.5 would show "1000 bps".
+            if (v >= 999.5d)
             {
                 return (v / 1e3).ToString("0.0") + " Kbps";
             }

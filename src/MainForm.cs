@@ -1681,7 +1681,7 @@ namespace ObvoLin
                 catch (Exception ex)
                 {
                     if (c != null) c.Dispose();
-                    BeginInvoke(new MethodInvoker(delegate
+                    MethodInvoker failed = delegate
                     {
                         UseWaitCursor = false;
                         btnConnect.Enabled = true;
@@ -1694,7 +1694,11 @@ namespace ObvoLin
                         if (client != null && btnMonitor.Text == "Pausar") pollTimer.Start();
                         SetStatus("Falha ao conectar: " + ex.Message);
                         MessageBox.Show(this, ex.Message, "Falha ao conectar", MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                    }));
+                    };
+                    // BeginInvoke throws if the form was closed while the device loaded; that
+                    // error is ignored, as in Poll.
+                    try { BeginInvoke(failed); }
+                    catch { }
                 }
             });
         }
@@ -2212,7 +2216,8 @@ namespace ObvoLin
                 }
                 catch (Exception ex)
                 {
-                    BeginInvoke(new MethodInvoker(delegate { SetStatus("Falha ao ler ópticos: " + ex.Message); }));
+                    try { BeginInvoke(new MethodInvoker(delegate { SetStatus("Falha ao ler ópticos: " + ex.Message); })); }
+                    catch { }
                 }
             });
         }
@@ -2258,7 +2263,8 @@ namespace ObvoLin
                 }
                 catch (Exception ex)
                 {
-                    BeginInvoke(new MethodInvoker(delegate { btnWalk.Enabled = true; SetStatus("Falha no walk: " + ex.Message); }));
+                    try { BeginInvoke(new MethodInvoker(delegate { btnWalk.Enabled = true; SetStatus("Falha no walk: " + ex.Message); })); }
+                    catch { }
                 }
             });
         }
@@ -2332,7 +2338,7 @@ namespace ObvoLin
                 }
                 catch (Exception ex) { error = ex; }
 
-                BeginInvoke(new MethodInvoker(delegate
+                MethodInvoker done = delegate
                 {
                     reportRunning = false;
                     btnReport.Text = "Gerar relatório de OIDs";
@@ -2344,7 +2350,11 @@ namespace ObvoLin
                     // The endpoint comes from the client captured when the report started, not the
                     // current one, so the file names the device that was actually read.
                     SaveReport(r, dev, c.Endpoint.Address.ToString());
-                }));
+                };
+                // BeginInvoke throws if the form was closed while the report ran; that error is
+                // ignored.
+                try { BeginInvoke(done); }
+                catch { }
             });
         }
 

@@ -17,7 +17,7 @@ namespace ObvoLin
             { "IF-MIB::ifOperStatus", new[] { new[]{"1","up"}, new[]{"2","down"}, new[]{"3","testing"}, new[]{"4","unknown"}, new[]{"5","dormant"}, new[]{"6","notPresent"}, new[]{"7","lowerLayerDown"} } },
             { "IF-MIB::ifAdminStatus", new[] { new[]{"1","up"}, new[]{"2","down"}, new[]{"3","testing"} } },
             { "BGP4-MIB::bgpPeerState", new[] { new[]{"1","idle"}, new[]{"2","connect"}, new[]{"3","active"}, new[]{"4","opensent"}, new[]{"5","openconfirm"}, new[]{"6","established"} } },
-            { "Zabbix::SNMP availability", new[] { new[]{"0","desconhecido"}, new[]{"1","disponível"}, new[]{"2","indisponível"} } },
+            { "Zabbix::SNMP availability", new[] { new[]{"0","indisponível"}, new[]{"1","disponível"}, new[]{"2","desconhecido"} } },
             { "MikroTik::PSU state", new[] { new[]{"0","falha / sem energia"}, new[]{"1","ok"} } },
             { "UFiber::ONU status", new[] { new[]{"1","online"}, new[]{"2","offline"} } },
         };

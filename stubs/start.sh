@@ -1,7 +1,7 @@
 #!/bin/bash
 # Starts the stand-in SNMP devices on 127.0.0.1:
 #   1161  snmpsim: one device per data file in stubs/snmpsim, chosen by community
-#         (huawei, mikrotik, airos6, airos8, mimosa, datacom, ufiber)
+#         (huawei, mikrotik, airos6, airos8, mimosa, datacom, datacom-fans, ufiber)
 #   1162  snmpd: this Linux host, community "public" (Generic profile)
 # Logs go to /tmp/obvolin-stubs. Run again to restart them.
 set -e

@@ -150,6 +150,10 @@ namespace ObvoLin.Tests
             Assert.Equal(1310, o.WaveLength);
             Assert.Equal(new long[] { 64, 48, 12 }, d.Pon.Select(p => p.Total));
             Assert.Equal(3, d.Pon[0].Offline);
+            // Fans alone give no health row, and the generic path keeps them.
+            d = Stub.Load("datacom-fans");
+            Assert.Empty(d.Health);
+            Assert.Equal(new[] { "Ventilador 1", "Ventilador 2" }, d.Sensors.Select(s => s.Name));
         }
 
         [Fact]

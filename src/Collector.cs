@@ -184,7 +184,7 @@ namespace ObvoLin
             }
 
             // The GET probe uses the smallest existing ifIndex, or 1 when the table is empty. The
-            // type must be Counter64 (70), because some agents return a different type or an
+            // type must be Counter64, because some agents return a different type or an
             // exception for a missing index. The walk is a fallback for agents where that one
             // index has no HC counter.
             useHC = false;
@@ -192,7 +192,7 @@ namespace ObvoLin
             if (c.Version != 0)
             {
                 List<VarBind> gv = c.Get(Oid.Parse(Mib.IfHCInOctets.ToString() + "." + (d.Count > 0 ? FirstKey(d) : 1)));
-                useHC = gv.Count > 0 && !gv[0].IsException && gv[0].Type == 70; // Counter64
+                useHC = gv.Count > 0 && !gv[0].IsException && gv[0].Type == AsnType.Counter64;
                 if (!useHC) useHC = c.WalkColumns(Mib.IfHCInOctets)[0].Count > 0;
             }
 
@@ -565,8 +565,8 @@ namespace ObvoLin
                 kind.TryGetValue(vb.Oid.Last, out k);
                 // Only these two hrStorageType values are kept, and only the first is treated as
                 // RAM. Rows whose type is missing are skipped.
-                if (k != "1.3.6.1.2.1.25.2.1.2" && k != "1.3.6.1.2.1.25.2.1.4") continue;
-                areas[vb.Oid.Last] = new StorageInfo { Name = vb.ToText(), IsRam = k == "1.3.6.1.2.1.25.2.1.2" };
+                if (k != Mib.HrStorageRam && k != Mib.HrStorageFixedDisk) continue;
+                areas[vb.Oid.Last] = new StorageInfo { Name = vb.ToText(), IsRam = k == Mib.HrStorageRam };
             }
             // Size and used are in allocation units. Example: 4096 units of 1024 bytes is 4 MiB. A
             // missing unit counts as 1.
@@ -652,12 +652,11 @@ namespace ObvoLin
                 }
                 list.Add(s);
             }
-            // The fallback temperatures are in tenths of a degree. Only INTEGER (type 2) values
-            // are used.
+            // The fallback temperatures are in tenths of a degree. Only INTEGER values are used.
             if (list.Count == 0)                               // no gauge table, only the overall temperatures
             {
                 foreach (VarBind vb in c.Get(Mib.MtxrHlTemperature, Mib.MtxrHlProcessorTemperature))
-                    if (!vb.IsException && vb.Type == 2)
+                    if (!vb.IsException && vb.Type == AsnType.Integer)
                     {
                         bool cpu = vb.Oid.ToString() == Mib.MtxrHlProcessorTemperature.ToString();
                         list.Add(new SensorInfo { Name = cpu ? "cpu-temperature" : "temperature", Kind = "temperature", Unit = "°C", Value = vb.ToLong() / 10.0 });
@@ -1077,9 +1076,9 @@ namespace ObvoLin
                 Mib.MtxrOpticalTemperature, Mib.MtxrOpticalBias, Mib.MtxrOpticalWavelength, Mib.MtxrOpticalVoltage,
                 Mib.MtxrOpticalVendor, Mib.MtxrOpticalPartNumber);
             SortedDictionary<uint, OpticalInfo> map = new SortedDictionary<uint, OpticalInfo>();
-            // PowerUnit 3 makes OpticalPower read values as thousandths of dBm. Only rows with a
-            // name are kept.
-            foreach (VarBind v in rows[0]) map[v.Oid.Last] = new OpticalInfo { EntityIndex = (int)v.Oid.Last, Vendor = Vendor.MikroTik, PowerUnit = 3, Name = v.ToText() };
+            // PowerUnit MilliDbm makes OpticalPower read values as thousandths of dBm. Only rows
+            // with a name are kept.
+            foreach (VarBind v in rows[0]) map[v.Oid.Last] = new OpticalInfo { EntityIndex = (int)v.Oid.Last, Vendor = Vendor.MikroTik, PowerUnit = OpticalInfo.MilliDbm, Name = v.ToText() };
             Action<int, Action<OpticalInfo, VarBind>> set = (i, a) => { foreach (VarBind v in rows[i]) { OpticalInfo o; if (map.TryGetValue(v.Oid.Last, out o)) a(o, v); } };
             set(1, (o, vb) => o.Rx = vb.ToLong());
             set(2, (o, vb) => o.Tx = vb.ToLong());
@@ -1114,15 +1113,15 @@ namespace ObvoLin
         {
             // Values that mark an absent reading rather than a power or level: -1, int.MaxValue,
             // int.MinValue and 65535.
-            return v == -1 || v == 0x7FFFFFFF || v == unchecked((int)0x80000000) || v == 65535;
+            return v == -1 || v == int.MaxValue || v == int.MinValue || v == 65535;
         }
 
-        /// Unit 3: thousandths of dBm. Unit 2 (or negative values on unit 0): hundredths of dBm.
-        /// Otherwise the value is in µW and is converted with a logarithm.
+        /// Unit MilliDbm (3): thousandths of dBm. Unit 2 (or negative values on unit 0): hundredths
+        /// of dBm. Otherwise the value is in µW and is converted with a logarithm.
         public static string OpticalPower(long raw, int unit)
         {
-            // For unit 3, zero counts as no reading. Example: -3500 gives "-3.50 dBm".
-            if (unit == 3) return raw == 0 ? "-" : (raw / 1000.0).ToString("0.00") + " dBm";
+            // For MilliDbm, zero counts as no reading. Example: -3500 gives "-3.50 dBm".
+            if (unit == OpticalInfo.MilliDbm) return raw == 0 ? "-" : (raw / 1000.0).ToString("0.00") + " dBm";
             if (IsOpticalSentinel(raw)) return "-";
             bool dbm = unit == 2 || (unit == 0 && raw < 0);
             if (dbm) return (raw / 100.0).ToString("0.00") + " dBm";

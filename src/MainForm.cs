@@ -2055,9 +2055,9 @@ namespace ObvoLin
             switch (col)
             {
                 case "idx":
-                    // Indexes at or above 2,000,000,000 are shown as "MIB" rather than as a
+                    // Pseudo-indexes of ports outside ifTable are shown as "MIB" rather than as a
                     // number.
-                    if ((int)e.Value >= 2000000000) { e.Value = "MIB"; e.CellStyle.ForeColor = Theme.Muted; e.FormattingApplied = true; }
+                    if ((int)e.Value >= Collector.PseudoIndexBase) { e.Value = "MIB"; e.CellStyle.ForeColor = Theme.Muted; e.FormattingApplied = true; }
                     break;
                 case "oper":
                 case "admin":
@@ -2299,7 +2299,7 @@ namespace ObvoLin
             if (client == null) { MessageBox.Show(this, "Conecte-se a um equipamento primeiro.", AppTitle); return; }
             bool complete = cmbReportScope.SelectedIndex == 1;
             if (complete && MessageBox.Show(this,
-                    "O relatório completo lê todas as MIBs do equipamento (até " + 50000.ToString("#,0") +
+                    "O relatório completo lê todas as MIBs do equipamento (até " + ReportBuilder.ReportLimit.ToString("#,0") +
                     " OIDs) e pode levar alguns minutos.\n\nTabelas de rotas, ARP, MAC e sessões são puladas automaticamente para não pesar na CPU do equipamento.\n\nContinuar?",
                     "Relatório completo", MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes)
                 return;

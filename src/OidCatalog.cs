@@ -543,9 +543,8 @@ namespace ObvoLin
                 // TimeTicks are hundredths of a second, so multiplying by 0.01 gives seconds.
                 // 360000 ticks is 3600 s.
                 case AsnType.TimeTicks: hint = "Numérico (float) + multiplicador 0.01 (unidade uptime)"; break;
-                // Tag 6 is the ASN.1 OBJECT IDENTIFIER type. It is stored as text, like strings
-                // and addresses.
-                case AsnType.OctetString: case 6: case AsnType.IpAddress:
+                // An OBJECT IDENTIFIER is stored as text, like strings and addresses.
+                case AsnType.OctetString: case AsnType.ObjectIdentifier: case AsnType.IpAddress:
                     hint = "Caractere"; break;
                 default: hint = "-"; break;
             }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text.RegularExpressions;
 
 namespace ObvoLin
@@ -367,11 +366,11 @@ namespace ObvoLin
                     // the rate untouched. Only a larger jump counts as a reset and re-bases
                     // without a rate. With 32-bit counters, a step back takes the normal path,
                     // where Delta treats it as a wrap.
-                    if (regressed && useHC != false)
+                    if (regressed && useHC)
                     {
                         // A 64-bit counter does not wrap, so only a large step back (a counter reset) re-bases.
-                        ulong jn = (ulong)(s.In < f.ChangeIn ? (long)(f.ChangeIn - s.In) : 0);
-                        ulong jo = (ulong)(s.Out < f.ChangeOut ? (long)(f.ChangeOut - s.Out) : 0);
+                        ulong jn = s.In < f.ChangeIn ? f.ChangeIn - s.In : 0;
+                        ulong jo = s.Out < f.ChangeOut ? f.ChangeOut - s.Out : 0;
                         if (jn >= 1000000000000UL || jo >= 1000000000000UL) Rebase(f, s, t, false);
                     }
                     else if (f.ChangeObserved)

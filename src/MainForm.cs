@@ -764,14 +764,12 @@ namespace ObvoLin
             cards.Controls.AddRange(new Control[] { cardModel, cardUptime, cardCpu, cardMem, cardTemp, cardIfs });
 
             gridSystem = MakeGrid();
-            DataGridViewColumn c0 = AddCol(gridSystem, "item", "Item", 240, false);
-            c0.DefaultCellStyle.ForeColor = Theme.Muted;
+            AddCol(gridSystem, "item", "Item", 240, false).DefaultCellStyle.ForeColor = Theme.Muted;
             AddCol(gridSystem, "valor", "Valor", 800, false).AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             var fill = new Panel { Dock = DockStyle.Fill, BackColor = Theme.BgAlt };
-            Control pg = Page(gridSystem, null,
-                Btn("Copiar tudo", false, (s, e) => CopyGrid(gridSystem)));
-            fill.Controls.Add(pg);
+            fill.Controls.Add(Page(gridSystem, null,
+                Btn("Copiar tudo", false, (s, e) => CopyGrid(gridSystem))));
             fill.Controls.Add(cards);
             return fill;
         }
@@ -883,8 +881,7 @@ namespace ObvoLin
             cards.Controls.AddRange(new Control[] { cardSignal, cardCcq, cardAirMax, cardRate, cardFreq, cardStations });
 
             gridRadio = MakeGrid();
-            DataGridViewColumn c0 = AddCol(gridRadio, "item", "Rádio", 150, false);
-            c0.DefaultCellStyle.ForeColor = Theme.Muted;
+            AddCol(gridRadio, "item", "Rádio", 150, false).DefaultCellStyle.ForeColor = Theme.Muted;
             AddCol(gridRadio, "valor", "", 230, false).AutoSizeMode = DataGridViewAutoSizeColumnMode.Fill;
 
             gridStations = MakeGrid();
@@ -2387,7 +2384,7 @@ namespace ObvoLin
             {
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
-                    g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                    g.InterpolationMode = InterpolationMode.HighQualityBicubic;
                     g.DrawImage(Theme.Logo, 0, 0, size, size);
                 }
                 using (var ms = new MemoryStream())
@@ -2553,10 +2550,8 @@ namespace ObvoLin
                 }
 
                 // eixo X
-                DateTime t0 = Iface.HistTime[0];
-                string start = t0.ToLocalTime().ToString("HH:mm:ss");
-                DateTime t1 = Iface.HistTime[n - 1];
-                string end = t1.ToLocalTime().ToString("HH:mm:ss");
+                string start = Iface.HistTime[0].ToLocalTime().ToString("HH:mm:ss");
+                string end = Iface.HistTime[n - 1].ToLocalTime().ToString("HH:mm:ss");
                 Size se = TextRenderer.MeasureText(end, f);
                 int ex = (int)Math.Max(plot.Left, X(n - 1) - se.Width / 2);
                 // The start time is drawn only when there is room beside the end label, so the two

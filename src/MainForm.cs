@@ -335,11 +335,11 @@ namespace ObvoLin
                 Padding = new Padding(Theme.S(20)), BackColor = Color.White
             };
 
-            Panel modelsBorder = new Panel { Dock = DockStyle.Fill, Padding = new Padding(Theme.S(12), 0, Theme.S(12), 0), BackColor = Color.White };
-            Panel modelsFrame = new Panel { Dock = DockStyle.Fill, Padding = new Padding(1), BackColor = Theme.Line };
-            modelsFrame.Controls.Add(gridDevices);
-            modelsFrame.Controls.Add(lblDevEmpty);
-            modelsBorder.Controls.Add(modelsFrame);
+            Panel devicesBorder = new Panel { Dock = DockStyle.Fill, Padding = new Padding(Theme.S(12), 0, Theme.S(12), 0), BackColor = Color.White };
+            Panel devicesFrame = new Panel { Dock = DockStyle.Fill, Padding = new Padding(1), BackColor = Theme.Line };
+            devicesFrame.Controls.Add(gridDevices);
+            devicesFrame.Controls.Add(lblDevEmpty);
+            devicesBorder.Controls.Add(devicesFrame);
 
             var actions = new TableLayoutPanel
             {
@@ -363,7 +363,7 @@ namespace ObvoLin
                 actions.Controls.Add(buttons[i], i, 0);
             }
 
-            p.Controls.Add(modelsBorder);
+            p.Controls.Add(devicesBorder);
             p.Controls.Add(actions);
             p.Controls.Add(searchHint);
             p.Controls.Add(searchBar);

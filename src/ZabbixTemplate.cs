@@ -863,18 +863,18 @@ namespace ObvoLin
             {
                 // ASN.1/SNMP type tags: counters become per-second rates. If the name contains
                 // "Octets", the rate is also turned into bits per second.
-                case 0x41: case 0x46:   // Counter32 / Counter64
+                case AsnType.Counter32: case AsnType.Counter64:
                     it.ValueType = "FLOAT";
                     it.Preprocessing.Add(new[] { "CHANGE_PER_SECOND", "" });
                     // This is a case-sensitive match, so "octets" in lowercase gets no ×8.
                     if (nm.IndexOf("Octets", StringComparison.Ordinal) >= 0)
                     { it.Preprocessing.Add(new[] { "MULTIPLIER", "8" }); it.Units = "bps"; }
                     break;
-                case 0x02:              // Integer
+                case AsnType.Integer:
                     it.ValueType = "FLOAT"; break;
-                case 0x43:              // TimeTicks
+                case AsnType.TimeTicks:
                     it.ValueType = "FLOAT"; it.Units = "uptime"; it.Preprocessing.Add(new[] { "MULTIPLIER", "0.01" }); break;
-                case 0x42:              // Gauge32: tipo de valor padrão
+                case AsnType.Unsigned32: // Gauge32: tipo de valor padrão
                     break;
                 default:
                     // Unknown types are stored as text and polled hourly.
